@@ -13,8 +13,8 @@ namespace EeeStorageCommander.Handler
 
         #region keys
         public static RegistryKey regKeyAppArena = Registry.CurrentUser.CreateSubKey(@"Software\BRIVERIA\BRIVERIA VIBE");
-        public static RegistryKey regKeyYostore = Registry.CurrentUser.CreateSubKey(@"Software\YoStore");
-        public static RegistryKey regKeySmartAssist = Registry.CurrentUser.CreateSubKey(@"Software\BRIVERIA\SmartAssist");
+        private static RegistryKey regKeyYostore = Registry.CurrentUser.CreateSubKey(@"Software\YoStore");
+        private static RegistryKey regKeySmartAssist = Registry.CurrentUser.CreateSubKey(@"Software\BRIVERIA\SmartAssist");
         #endregion
 
         #region values
