@@ -392,7 +392,7 @@ namespace EeeMagic
                                 if (regionDomain.Length == 0)
                                 {
                                     string ticketServer = RegistryHandler.GetBriveriaEeeArenaValue("RssService");
-                                    regionDomain = GetRegion(ticketServer + "eeemagic/", "ticket");
+                                    regionDomain = GetRegion(ticketServer + "eeemagic/", RegistryHandler.GetBriveriaEeeArenaValue("ticket"));
                                     RegistryHandler.SetBriveriaEeeArenaValue("Region", regionDomain);
                                 }
                             }
@@ -537,7 +537,7 @@ namespace EeeMagic
             }
             catch (Exception e)
             {
-                ;
+                Console.Out.Write(e.Message);
             }
         }
         #endregion
@@ -809,9 +809,12 @@ namespace EeeMagic
                 }
             }
 
-            File.Copy(srcpath + "." + Path.DirectorySeparatorChar + "lang" + Path.DirectorySeparatorChar + "en_US.xml", dstpath + Path.DirectorySeparatorChar + "lang" + Path.DirectorySeparatorChar + "en_US.xml", true);
+            if (File.Exists(srcpath + "." + Path.DirectorySeparatorChar + "lang" + Path.DirectorySeparatorChar + "en_US.xml"))
+            {
+                File.Copy(srcpath + "." + Path.DirectorySeparatorChar + "lang" + Path.DirectorySeparatorChar + "en_US.xml", dstpath + Path.DirectorySeparatorChar + "lang" + Path.DirectorySeparatorChar + "en_US.xml", true);
+            }
 
-            if (!File.Exists(dstpath + Path.DirectorySeparatorChar + "ASUSVIBE.swf"))
+            if (!File.Exists(dstpath + Path.DirectorySeparatorChar + "ASUSVIBE.swf") && File.Exists(srcpath + "ASUSVIBE.swf"))
             {
                 File.Copy(srcpath + "ASUSVIBE.swf", dstpath + Path.DirectorySeparatorChar + "ASUSVIBE.swf");
             }

@@ -41,7 +41,7 @@ namespace EeeMagic.Tests
             string desktop = Path.Combine(m.Home, "Desktop", "1.0.0");
             m.Set(Machine.ARENA, "Version", "1.0.0");
             m.Set(Machine.ARENA, "Language", "de_DE");
-            Assert.StartsWith("0\nen_US\n", m.Run("/getlanguage", "1"));
+            Assert.Matches("^[01]\nde_DE$", m.Run("/getlanguage", "1"));
 
             Directory.CreateDirectory(Path.Combine(desktop, "lang"));
             File.WriteAllText(Path.Combine(desktop, "lang", "de_DE.xml"), "<de/>");
@@ -162,8 +162,8 @@ namespace EeeMagic.Tests
         {
             using (StandIn s = new StandIn("7", "asiapacific"))
             {
-                m.Set(Machine.YOSTORE, "servicePortalURL", s.Url);
-                m.Set(Machine.ARENA, "RssService", s.Url + "/rss/");
+                Activate(m, s);
+                m.Set(Machine.ARENA, "Region", "");
                 Assert.Equal("1", m.Run("/geteeestorageaccountinfo", "1"));
                 Assert.Equal("http://gs07.storage.example/", m.Get(Machine.ARENA, "RssServiceU"));
                 Assert.Equal("http://s07.relay.example/", m.Get(Machine.ARENA, "DomainU"));

@@ -15,6 +15,8 @@ namespace ServiceStandIn
     {
         // id -> { password, the third value of updateLogin }
         static Dictionary<string, string[]> accounts = new Dictionary<string, string[]>();
+        // the tokens that the gateway has handed out, the tickets that the ticket storage service knows
+        static HashSet<string> tokens = new HashSet<string>();
         static Random random = new Random();
         static string baseUrl;
         static string areaId = "1";
@@ -67,10 +69,12 @@ namespace ServiceStandIn
                 case "/requestDefaultServiceAreaId":
                     return Xml("status", "0", "areaid", areaId);
                 case "/gateway/requestToken":
-                    return Xml("token", known ? Guid.NewGuid().ToString("N") : "", "packageDisplay", "1",
+                    string token = known ? Guid.NewGuid().ToString("N") : "";
+                    if (known) tokens.Add(token);
+                    return Xml("token", token, "packageDisplay", "1",
                         "rssUrl", baseUrl + "rss/", "contentrelay", baseUrl + "relay/");
                 case "/rss/eeemagic/region":
-                    return Xml("region", region);
+                    return tokens.Contains(q["ticket"] ?? "") ? Xml("region", region) : Xml("status", "1", "errMsg", "unknown ticket");
             }
             return Xml("status", "404", "errMsg", "no such request: " + path);
         }
