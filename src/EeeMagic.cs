@@ -410,7 +410,6 @@ namespace EeeMagic
                         #endregion
                         break;
                     case "/getHeader":
-                        string sStatus = "NULL";
                         string strVer = "";
                         string strOS = "";
                         string strMF = "";
@@ -429,7 +428,6 @@ namespace EeeMagic
                         try
                         {
                             OperatingSystem os = Environment.OSVersion;
-                            string sPlatform = os.Platform.ToString();
                             strOS = os.VersionString;
 
                             arenaVersion = RegistryHandler.GetBriveriaEeeArenaValue("Version");
@@ -440,11 +438,8 @@ namespace EeeMagic
                         if (RC4KEY == "") RC4KEY = "RC4_KEY_PLACEHOLDER";
                         try
                         {
-                            string fm;
-                            fm = "VER:" + arenaVersion + "||OS:" + strOS + "||MF:" + strMF + "||PD:" + strPD;
-                            cmdrs = fm;
-                            fm = GetRc4(fm, RC4KEY);
-                            strVer = fm;
+                            cmdrs = "VER:" + arenaVersion + "||OS:" + strOS + "||MF:" + strMF + "||PD:" + strPD;
+                            strVer = GetRc4(cmdrs, RC4KEY);
 
                         }
                         catch
@@ -554,19 +549,14 @@ namespace EeeMagic
                 string prodkey = RegistryHandler.GetBriveriaEeeArenaValue("ProductKey");
                 string productId = DeRc4(prodkey, RC4KEY);
 
-                long lTicks;
-                int len;
-                DateTime dt = DateTime.Now;
-                lTicks = dt.Ticks;
-                len = 0;
-                len = (int)(lTicks % 17);
+                int len = (int)(DateTime.Now.Ticks % 17);
 
                 doc = new XmlDocument();
                 root = doc.CreateElement("authen");
                 doc.AppendChild(root);
 
                 node = doc.CreateElement("time","");
-                node.InnerText = DateTime.Now.Ticks.ToString().Substring(len); ;
+                node.InnerText = DateTime.Now.Ticks.ToString().Substring(len);
                 root.AppendChild(node);
 
                 node = doc.CreateElement("userid", "");
