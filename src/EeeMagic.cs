@@ -480,7 +480,7 @@ namespace EeeMagic
 
                                 ServiceGateway sg = new ServiceGateway(sgwurl, testuid, testpwd);
 
-                                string sgSvr = sg.requestToken(mi, productKey);
+                                string token = sg.requestToken(mi, productKey);
 
 
                                 if (sg.rssUrl.ToLower().StartsWith("http"))
@@ -493,7 +493,7 @@ namespace EeeMagic
                                     RegistryHandler.SetBriveriaEeeArenaValue("Domain", sg.contentrelay);
                                 }
 
-                                if (sgSvr == null || sgSvr.Length == 0)
+                                if (token == null || token.Length == 0)
                                 {
                                     ret = "0";
                                     RegistryHandler.SetBriveriaEeeArenaValue("ticket","");
@@ -503,7 +503,7 @@ namespace EeeMagic
                                     prodkey = RegistryHandler.GetBriveriaEeeArenaValue("ProductKey");
                                     productId = DeRc4(prodkey, RC4KEY);
                                     RegistryHandler.PutUidPwd(testuid, testpwd, productId);
-                                    RegistryHandler.SetBriveriaEeeArenaValue("ticket", sgSvr);
+                                    RegistryHandler.SetBriveriaEeeArenaValue("ticket", token);
                                     ret = "1";
                                 }
 
