@@ -8,7 +8,7 @@ using Xunit;
 
 namespace EeeMagic.Tests
 {
-    public class JobTests : IDisposable
+    public class CommandTests : IDisposable
     {
         // the PC id from stubs/Wmi/wmi.txt: the last 16 characters of its PNPDeviceID
         const string PCID = "2A1B3C4D&0&0.0.0";
