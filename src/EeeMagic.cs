@@ -657,7 +657,7 @@ namespace EeeMagic
         {
             try
             {
-                Process pos = new Process();
+                Process updater = new Process();
 
                 string inst = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
 
@@ -666,10 +666,10 @@ namespace EeeMagic
                 inst += "\\BRIVERIA\\BRIVERIA VIBE\\";
                 inst += ver;
                 inst += "\\Updater.exe";
-                pos.StartInfo.FileName = inst;
+                updater.StartInfo.FileName = inst;
 
 
-                pos.Start();
+                updater.Start();
             }
             catch { }
 
